@@ -78,15 +78,15 @@ namespace elvoLix
 
 				if ( tapeName.EndsWith( ".tp" ) )
 				{
-					tp = tapeName.Replace( ".tp", "" );
+					tp = tapeName.Substring( 0, tapeName.Length - 3 );
 					string extension = elvoLixForm.MetaDataExtension;
 					if ( extension.StartsWith( "." ) == false )
 					{
 						extension = "." + extension;
 					}
 					// Example: with extension "syvato", "C:\Rec\Show.tp" becomes "C:\Rec\Show.syvato".
-					// Every ".tp" in the path is replaced, not only the one at the end.
-					metadatapath = filepath.Replace( ".tp", extension );
+					// Only the ending ".tp" is replaced.
+					metadatapath = Path.ChangeExtension( filepath, extension );
 					actualstart = GetProperty( "ActualStart" );
 
 					string channel				= GetProperty( "Channel" );

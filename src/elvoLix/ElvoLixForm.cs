@@ -470,6 +470,7 @@ namespace elvoLix
 			Settings.Instance["BeyondTVKey"] = beyondTVKeyTextBox.Text;
 			Settings.Instance["BeyondTVPassword"] = beyondTVPasswordTextBox.Text;
 			Settings.Instance["PollingIntervalMS"] = beyondTVPollingIntervalTextBox.Text;
+			Settings.Instance["MetaDataExtension"] = metaDataExtensionTextBox.Text;
 			// Each of these assignments saves the config file immediately.
 			Settings.Instance["ShowMetadata"] = showMetadataCheckBox.Checked.ToString();
 		}
