@@ -124,6 +124,14 @@ namespace elvoLix
 		{
 			try
 			{
+				// The controls belong to the form's thread: a call from another thread is handed
+				// to it without waiting.
+				if ( InvokeRequired )
+				{
+					BeginInvoke( new Action<string>( UpdateStatus ), status );
+					return;
+				}
+
 				lastUpdateTextBox.Text = string.Format( "{0}", DateTime.Now.ToString( "yyyy-MM-dd hh:mm:ss tt" ) );
 
 				if ( ( status != null )
@@ -477,6 +485,7 @@ namespace elvoLix
 
 		private void ElvoLixForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
+			notifyIcon1.Visible = false;
 			StopBeyondTVMonitor();
 		}
 
