@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace Custom
 {
@@ -29,10 +30,14 @@ namespace Custom
 
 			configWatcher = new FileSystemWatcher( Path.GetDirectoryName(configpath), Path.GetFileName(configpath) );
 			configWatcher.Changed += new FileSystemEventHandler( watcher_Changed );
+			// Outside edits are read again on the watcher's thread; the reload and the indexer take
+			// turns on this instance.
+			configWatcher.EnableRaisingEvents = true;
 		}
 
 		public string this[string key]
 		{
+			[MethodImpl( MethodImplOptions.Synchronized )]
 			get
 			{
 				XmlNodeList nodes;
@@ -57,6 +62,7 @@ namespace Custom
 				return returnValue;
 		}
 
+			[MethodImpl( MethodImplOptions.Synchronized )]
 			set
 			{
 				XmlNodeList nodes;
@@ -137,6 +143,7 @@ namespace Custom
 			}
 		}
 
+		[MethodImpl( MethodImplOptions.Synchronized )]
 		private void watcher_Changed(Object sender, FileSystemEventArgs e)
 		{
 			LoadconfigSource();
