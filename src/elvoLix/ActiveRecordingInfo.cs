@@ -157,7 +157,7 @@ namespace elvoLix
 					textWriter.WriteEndElement(); // accessDTVTape
 
 					StreamWriter sw2 = File.CreateText( metadatapath );
-					sw2.WriteLine( "<?xml version=\"1.0\" encoding=\"windows-1252\" standalone=\"no\" ?>" );
+					sw2.WriteLine( "<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"no\" ?>" );
 					sw2.Write( sw.ToString() );
 					sw2.Close();
 

@@ -19,7 +19,7 @@ namespace elvoLix.Tests
 			recording.SetProperty( "ActualStart", new DateTime( 2004, 3, 15, 20, 30, 0 ).ToFileTime().ToString() );
 			recording.SetProperty( "OriginalAirDate", "20040315" );
 			recording.SetProperty( "EpisodeDescription", "" );
-			recording.SetProperty( "Description", "The day's news." );
+			recording.SetProperty( "Description", "The day's news from the café." );
 			recording.SetProperty( "IsHD", "Y" );
 			return recording;
 		}
@@ -38,16 +38,15 @@ namespace elvoLix.Tests
 
 				Assert.True( recording.MetaDataGenerated );
 				Assert.Contains( "    GUID = g-1", Reach.Log( form ) );
-				string[] file = File.ReadAllLines( Path.Combine( folder, "My.tpShow.syvato" ) );
 				XmlDocument tape = new XmlDocument();
-				tape.LoadXml( string.Join( "\n", file, 1, file.Length - 1 ) );
+				tape.Load( Path.Combine( folder, "My.tpShow.syvato" ) );
 				Assert.Equal( "My.tpShow", tape.SelectSingleNode( "/accessDTVTape/tapeName" ).InnerText );
 				Assert.Equal( "2004-03-15T20:30:00", tape.SelectSingleNode( "/accessDTVTape/dateCreated" ).InnerText );
 				Assert.Equal( "My.tpShow.tp", tape.SelectSingleNode( "/accessDTVTape/files/file" ).InnerText );
 				XmlElement show = (XmlElement)tape.SelectSingleNode( "/accessDTVTape/Show" );
 				Assert.Equal( "2004-03-15T00:00:00", show.GetAttribute( "OrigAirDate" ) );
 				Assert.Equal( "true", show.GetAttribute( "HDTV" ) );
-				Assert.Equal( "The day's news.", show.InnerText );
+				Assert.Equal( "The day's news from the café.", show.InnerText );
 
 				ActiveRecordingInfo other = Recording( folder, "My.tpShow.ts" );
 				other.GenerateMetaDataFile( form );
