@@ -58,9 +58,8 @@ namespace Custom
 					throw new Exception( "Ambiguous key in config file" );
 				}
 
-				string returnValue = nodes[0].Attributes["value"].InnerText;
-				return returnValue;
-		}
+				return nodes[0].Attributes["value"].InnerText;
+			}
 
 			[MethodImpl( MethodImplOptions.Synchronized )]
 			set
@@ -100,14 +99,13 @@ namespace Custom
 				}
 				// Every write saves the whole document to disk at once.
 				configSource.Save( configpath );
-		}
+			}
 		}
 		private void LoadconfigSource()
 		{
 			Stream stream = null;
 
-			string configPath = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
-			configpath = configPath;
+			configpath = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
 
 			configSource = new XmlDocument();
 			// With no resolver, loading fetches no external DTDs or entities.
