@@ -63,8 +63,7 @@ namespace elvoLix
 				{
 					foreach( string key in Keys )
 					{
-						string v = GetProperty( key );
-						status = String.Format( "    {0} = {1}", key, v );
+						status = String.Format( "    {0} = {1}", key, GetProperty( key ) );
 						elvoLixForm.UpdateStatus( status );
 					}
 				}

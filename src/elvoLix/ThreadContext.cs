@@ -89,8 +89,7 @@ namespace elvoLix
 				// Errors raised after EndThread are not reported, so shutdown stays quiet.
 				if (this._threadContinue)
 				{
-					string message = ex.Message;
-					this._elvoLixForm.UpdateStatus("Fatal error in BeyondTV monitor thread, exiting: " + message);
+					this._elvoLixForm.UpdateStatus("Fatal error in BeyondTV monitor thread, exiting: " + ex.Message);
 				}
 			}
 		}
